@@ -62,7 +62,7 @@ namespace Fertilizer.Tests
             Assert.Contains("RaspberryBush  2h", Run("fertilizer_due"));
             ZNet.instance.SetTime(Program.Noon.AddMinutes(121));
             MonoBehaviour.RunFrame(0f);
-            Assert.StartsWith("RaspberryBush", bush.GetHoverText());
+            Assert.False(bush.GetComponent<ZNetView>().GetZDO().GetBool(ZDOVars.s_picked));
         }
 
         [Fact]
@@ -119,6 +119,7 @@ namespace Fertilizer.Tests
             Place(2);
 
             Assert.Equal(4000f, plant.m_growTime);
+            Assert.Empty(DamageText.instance.m_texts);
             Assert.Empty(Object.FindObjectsOfType<FertilizerPiece>());
             Assert.Equal(1, Held(2));
         }
