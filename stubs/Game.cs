@@ -71,7 +71,7 @@ public class ZDO
     /// <summary>
     /// Stamps the plant time with the clock unless the object already has one.
     /// </summary>
-    internal void Plant()
+    internal void StampPlantTime()
     {
         if (GetLong(ZDOVars.s_plantTime) == 0L)
         {
@@ -182,7 +182,6 @@ public class Skills
 {
     public enum SkillType
     {
-        None,
         Farming
     }
 
@@ -359,8 +358,7 @@ public class Plant : MonoBehaviour
     public enum Status
     {
         Healthy,
-        NoSun,
-        NotCultivated
+        NoSun
     }
 
     public string m_name = "Sapling";
@@ -371,7 +369,7 @@ public class Plant : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
     {
-        GetComponent<ZNetView>().GetZDO().Plant();
+        GetComponent<ZNetView>().GetZDO().StampPlantTime();
     }
 
     public Status GetStatus() => m_status;
@@ -442,7 +440,7 @@ public class Vine : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
     {
-        GetComponent<ZNetView>().GetZDO().Plant();
+        GetComponent<ZNetView>().GetZDO().StampPlantTime();
     }
 
     /// <summary>
