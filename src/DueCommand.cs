@@ -38,7 +38,7 @@ namespace Fertilizer
             Vector3 here = player.transform.position;
             float radiusSquared = radius * radius;
 
-            List<string> found = new List<string>();
+            List<(float Distance, string Line)> found = new List<(float Distance, string Line)>();
             foreach (Pickable pickable in UnityEngine.Object.FindObjectsOfType<Pickable>())
             {
                 // A respawn time of zero or less means the plant never regrows, so it has no timer
@@ -91,7 +91,7 @@ namespace Fertilizer
 
                 if (!zdo.GetBool(ZDOVars.s_picked, false))
                 {
-                    found.Add(string.Format("{0:0.0}m  {1}  ready now{2}", distance, name, tag));
+                    found.Add((distance, string.Format("{0:0.0}m  {1}  ready now{2}", distance, name, tag)));
                     continue;
                 }
 
@@ -100,7 +100,7 @@ namespace Fertilizer
                 // check in FertilizePickables.
                 if (pickedTicks <= 1L)
                 {
-                    found.Add(string.Format("{0:0.0}m  {1}  waiting for its timer{2}", distance, name, tag));
+                    found.Add((distance, string.Format("{0:0.0}m  {1}  waiting for its timer{2}", distance, name, tag)));
                     continue;
                 }
 
@@ -109,11 +109,11 @@ namespace Fertilizer
                 double remaining = pickable.m_respawnTimeMinutes - pickedMinutes;
                 if (remaining <= 0)
                 {
-                    found.Add(string.Format("{0:0.0}m  {1}  due, within a minute{2}", distance, name, tag));
+                    found.Add((distance, string.Format("{0:0.0}m  {1}  due, within a minute{2}", distance, name, tag)));
                 }
                 else
                 {
-                    found.Add(string.Format("{0:0.0}m  {1}  {2}{3}", distance, name, Spell(remaining), tag));
+                    found.Add((distance, string.Format("{0:0.0}m  {1}  {2}{3}", distance, name, Spell(remaining), tag)));
                 }
             }
 
@@ -127,7 +127,7 @@ namespace Fertilizer
             string header = string.Format("Regrowing plants within {0:0.0}m:", radius);
             context.AddString(header);
             Logger.LogInfo(header);
-            foreach (string line in found.OrderBy(l => l))
+            foreach (string line in found.OrderBy(f => f.Distance).ThenBy(f => f.Line).Select(f => f.Line))
             {
                 context.AddString(line);
                 Logger.LogInfo("  " + line);

@@ -95,8 +95,12 @@ namespace Fertilizer.Tests
         public void DueCommandListsRegrowingPlantsNearbyWithTheTimeLeft()
         {
             Program.Bush("RaspberryBush", new Vector3(3f, 0f, 4f), 60);
+            Program.Bush("BlueberryBush", new Vector3(10f, 0f, 0f), -1);
 
-            Assert.Contains("5.0m  RaspberryBush  4h", Run("fertilizer_due"));
+            string said = Run("fertilizer_due");
+            Assert.Contains("5.0m  RaspberryBush  4h", said);
+            // Nearest first, also where the distances have more digits.
+            Assert.True(said.IndexOf("5.0m") < said.IndexOf("10.0m  BlueberryBush"), said);
         }
 
         [Fact]
