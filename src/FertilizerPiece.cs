@@ -145,12 +145,11 @@ namespace Fertilizer
                 count++;
             }
 
-            int caredCount = FertilizeVines(colliders, tierLevel, out int alreadyCared);
-            count += caredCount;
-            already += alreadyCared;
+            count += FertilizeVines(colliders, tierLevel, out int alreadyVines);
+            already += alreadyVines;
 
-            count += FertilizePickables(colliders, tierLevel, out int alreadyRipened, out int notPickedYet, out int neverRegrows, out int noTimestamp);
-            already += alreadyRipened;
+            count += FertilizePickables(colliders, tierLevel, out int alreadyPickables, out int notPickedYet, out int neverRegrows, out int noTimestamp);
+            already += alreadyPickables;
 
             // Farming is raised by one action per treated plant, vine or bush. The item is
             // returned only when nothing at all was treated.
@@ -188,12 +187,11 @@ namespace Fertilizer
                                    string.Format("pickedTicks={0}", zdo == null ? 0L : zdo.GetLong(ZDOVars.s_pickedTime, 0L)));
                 }
 
-                float percent = PercentFor(tierLevel);
-                Logger.LogInfo(string.Format("Tier {0} ({1:0}%) fertilized {2} plant(s) ", tierLevel, percent, count) +
+                Logger.LogInfo(string.Format("Tier {0} ({1:0}%) fertilized {2} plant(s) ", tierLevel, PercentFor(tierLevel), count) +
                                string.Format("from a {0:0.0}m placement ", radius) +
                                string.Format("(skipped: {0} already fertilized, {1} unhealthy, ", already, unhealthy) +
                                string.Format("{0} fully grown, {1} not owned, {2} not picked yet, ", notGrown, notOwned, notPickedYet) +
-                               string.Format("{0} vines already done, {1} never regrow, ", alreadyCared, neverRegrows) +
+                               string.Format("{0} vines already done, {1} never regrow, ", alreadyVines, neverRegrows) +
                                string.Format("{0} no pick time yet)", noTimestamp));
             }
 
