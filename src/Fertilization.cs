@@ -54,11 +54,11 @@ namespace Fertilizer
             // The clamp keeps at least 1% of the grow time even though the config allows 100. At
             // 50%, the factor is 0.5 and a 4000 s grow time becomes 2000 s.
             float percent = Mathf.Clamp(reduction.Value, 0f, 99f);
-            float did = 1f - percent / 100f;
+            float factor = 1f - percent / 100f;
             // Only the instance fields change, not the ZDO. The scaling must therefore be redone
             // each time the object is loaded.
-            plant.m_growTime *= did;
-            plant.m_growTimeMax *= did;
+            plant.m_growTime *= factor;
+            plant.m_growTimeMax *= factor;
             plant.gameObject.AddComponent<FertilizedScale>();
         }
 
