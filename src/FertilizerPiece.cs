@@ -402,9 +402,9 @@ namespace Fertilizer
                     continue;
                 }
 
-                // There are 6e8 ticks per minute. Example: 60 min remaining at 50% moves the pick
-                // time back 30 min (1.8e10 ticks), leaving 30 min.
-                long shifted = pickedTicks - (long)(remainingMinutes * (percent / 100d) * 6e8);
+                // Example: 60 min remaining at 50% moves the pick time back 30 min (1.8e10 ticks),
+                // leaving 30 min.
+                long shifted = pickedTicks - (long)(remainingMinutes * (percent / 100d) * TimeSpan.TicksPerMinute);
                 // The floor keeps the tick value positive for the DateTime arithmetic.
                 if (shifted < 1L)
                 {
